@@ -4,7 +4,6 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using InstallerUWPForm;
 using System.Diagnostics;
 using System.IO;
 
