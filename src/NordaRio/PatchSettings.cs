@@ -162,7 +162,7 @@ namespace NordaRio
                     oem.SetValue("HelpCustomized", 0, RegistryValueKind.DWord);
                     oem.SetValue("Model", GetPCModelName());
                     oem.SetValue("Manufacturer", InstallUtils.GetManufacturer());
-                    oem.SetValue("Logo", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\images\\" + "hp_logo_100x100.bmp");
+                    oem.SetValue("Logo", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\Images\\" + "hp_logo_100x100.bmp");
 
                     Program.LogMessage("Set HelpCustomized in SetHelpCustomzedKeyForWin8");
                 }

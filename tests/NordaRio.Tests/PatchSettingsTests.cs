@@ -1,0 +1,71 @@
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace NordaRio.Tests
+{
+    public class PatchSettingsTests
+    {
+        const string OEMInformation = @"Software\Microsoft\Windows\CurrentVersion\OEMInformation";
+        static readonly string LogoFolder = TestMachine.CommonData + "\\IXVEVO\\Images";
+        static readonly string Logo = LogoFolder + "\\hp_logo_100x100.bmp";
+
+        [Fact]
+        public void ExtractHPLogoWritesTheEmbeddedBitmapAndKeepsAnExistingFile()
+        {
+            try
+            {
+                new PatchSettings().ExtractHPLogo();
+                using (Stream stream = typeof(PatchSettings).Assembly.GetManifestResourceStream("NordaRio.hp_logo_100x100.bmp"))
+                using (MemoryStream embedded = new MemoryStream())
+                {
+                    stream.CopyTo(embedded);
+                    Assert.Equal(embedded.ToArray(), File.ReadAllBytes(Logo));
+                }
+
+                File.WriteAllText(Logo, "kept");
+                new PatchSettings().ExtractHPLogo();
+                Assert.Equal("kept", File.ReadAllText(Logo));
+            }
+            finally
+            {
+                DeleteLogo();
+            }
+        }
+
+        [Fact]
+        public void SetSimpleModeHelpandSupportBrandsOnlyAnExistingOEMInformationKey()
+        {
+            try
+            {
+                new PatchSettings().SetSimpleModeHelpandSupport();
+                Assert.Null(Registry.LocalMachine.OpenSubKey(OEMInformation));
+
+                Registry.LocalMachine.CreateSubKey(OEMInformation).Close();
+                PatchSettings patchSettings = new PatchSettings();
+                patchSettings.ExtractHPLogo();
+                patchSettings.SetSimpleModeHelpandSupport();
+                using (RegistryKey oem = Registry.LocalMachine.OpenSubKey(OEMInformation))
+                {
+                    Assert.Equal(RegistryValueKind.DWord, oem.GetValueKind("HelpCustomized"));
+                    Assert.Equal(0, oem.GetValue("HelpCustomized"));
+                    Assert.Equal("", oem.GetValue("Manufacturer"));
+                    Assert.Equal("", oem.GetValue("Model"));
+                    Assert.True(File.Exists((string)oem.GetValue("Logo")));
+                }
+            }
+            finally
+            {
+                TestMachine.DeleteKey(OEMInformation);
+                DeleteLogo();
+            }
+        }
+
+        // Without MONO_IOMAP the backslashes are part of the names: file and folder stand side by side.
+        static void DeleteLogo()
+        {
+            File.Delete(Logo);
+            Directory.Delete(LogoFolder);
+        }
+    }
+}
