@@ -57,8 +57,7 @@ namespace NordaRio
 
         /// <summary>
         /// Case-insensitive search for searchStr, returning the text after it up to the next
-        /// carriage return. A match at the very start of the file (index 0) or on a last line
-        /// without "\r" yields an empty string.
+        /// carriage return. A match on a last line without "\r" yields an empty string.
         /// </summary>
         public string getINIValue(string RSFile, string searchStr)
         {
@@ -72,7 +71,7 @@ namespace NordaRio
                     string fileContents = file.ReadToEnd();
                     file.Close();
                     int i = fileContents.ToLowerInvariant().IndexOf(searchStr.ToLowerInvariant());
-                    if (i > 0)
+                    if (i >= 0)
                     {
                         int i2 = fileContents.IndexOf("\r", i);
                         if (i2 > 0)

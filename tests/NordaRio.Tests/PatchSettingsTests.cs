@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Text;
 using Microsoft.Win32;
 using Xunit;
 
@@ -66,6 +68,65 @@ namespace NordaRio.Tests
         {
             File.Delete(Logo);
             Directory.Delete(LogoFolder);
+        }
+
+        [Fact]
+        public void NotifyTrayFollowsTheInstallThatHasAVersion()
+        {
+            string wow = @"Software\Wow6432Node\IXVEVO\HPActiveSupport";
+            try
+            {
+                Registry.LocalMachine.CreateSubKey(wow).Close();
+                new PatchSettings().PatchSystemTray();
+                Assert.Equal("0", TestMachine.Value(@"Software\IXVEVO\HPActiveSupport\HPSF", "NotifyTray"));
+                Assert.Null(Registry.LocalMachine.OpenSubKey(wow + @"\HPSF"));
+
+                Registry.LocalMachine.OpenSubKey(wow, true).SetValue("Version", "9.0");
+                new PatchSettings().PatchSystemTray();
+                Assert.Equal("0", TestMachine.Value(wow + @"\HPSF", "NotifyTray"));
+            }
+            finally
+            {
+                TestMachine.DeleteKey(@"Software\IXVEVO");
+                TestMachine.DeleteKey(@"Software\Wow6432Node");
+            }
+        }
+
+        [Fact]
+        public void SetUpdatesInstallOptinNeedsAnExistingHPHCKey()
+        {
+            string hphc = @"Software\IXVEVO\HPActiveSupport\HPHC";
+            try
+            {
+                Assert.Throws<NullReferenceException>(() => new PatchSettings().SetUpdatesInstallOptin());
+                Registry.LocalMachine.CreateSubKey(hphc).Close();
+                new PatchSettings().SetUpdatesInstallOptin();
+                Assert.Equal("1", TestMachine.Value(hphc, "Install"));
+            }
+            finally
+            {
+                TestMachine.DeleteKey(@"Software\IXVEVO");
+            }
+        }
+
+        [Theory]
+        [InlineData("FBYTE#3Xbg7R.", true)]
+        [InlineData("FBYTE#3bgX7R.", false)]
+        public void SignatureImageNeedsBgAtAnEvenOffsetOfTheFeatureBytes(string smbios, bool expected)
+        {
+            string mssmbios = @"SYSTEM\CurrentControlSet\services\mssmbios\Data";
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mssmbios))
+                {
+                    key.SetValue("SMBiosData", Encoding.ASCII.GetBytes("\0\0" + smbios + "\0"), RegistryValueKind.Binary);
+                }
+                Assert.Equal(expected, new PatchSettings().CheckIfSignatureImage());
+            }
+            finally
+            {
+                TestMachine.DeleteKey(mssmbios);
+            }
         }
     }
 }

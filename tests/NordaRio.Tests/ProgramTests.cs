@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Microsoft.Win32;
 using Xunit;
 
 namespace NordaRio.Tests
@@ -27,15 +26,12 @@ namespace NordaRio.Tests
                 Assert.Contains("1.0.0.0", log);
                 Assert.Contains("IsPreinstall", log);
                 Assert.Contains("Set Notify Tray Flag to 0", log);
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXVEVO\HPActiveSupport\HPSF"))
-                {
-                    Assert.Equal("0", key.GetValue("NotifyTray"));
-                }
+                Assert.Equal("0", TestMachine.Value(@"Software\IXVEVO\HPActiveSupport\HPSF", "NotifyTray"));
             }
             finally
             {
                 File.Delete(logPath);
-                Registry.LocalMachine.DeleteSubKeyTree(@"Software\IXVEVO", false);
+                TestMachine.DeleteKey(@"Software\IXVEVO");
             }
         }
     }

@@ -17,6 +17,15 @@ namespace NordaRio.Tests
             typeof(InstallUtils).GetField("m_str64RegPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
         }
 
+        /// <summary>An HKLM value, or null when the key or the value is missing.</summary>
+        public static object Value(string path, string name)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
+            {
+                return key == null ? null : key.GetValue(name);
+            }
+        }
+
         /// <summary>Deletes an HKLM key with its subkeys, then its parents that are left empty.</summary>
         public static void DeleteKey(string path)
         {
