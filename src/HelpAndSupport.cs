@@ -31,8 +31,8 @@ internal class HelpAndSupport
         var hasHomePage = false;
         var hasEscPage = false;
 
-        // Throws when the OEM help folder does not exist; that exception is not caught here.
-        foreach (string folderPath in Directory.GetDirectories(OEMContentPath))
+        // A missing OEM help folder holds no pages, so both keys below are dropped.
+        foreach (string folderPath in Directory.Exists(OEMContentPath) ? Directory.GetDirectories(OEMContentPath) : new string[0])
         {
             // The folder name is also the subkey name under the OEM namespace key.
             string folderName = folderPath.Substring(folderPath.LastIndexOf("\\") + 1);

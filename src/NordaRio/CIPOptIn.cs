@@ -68,8 +68,7 @@ namespace NordaRio
         string cipFilePath = optinPath + "\\CIP.ini";
         if (File.Exists(cipFilePath))
         {
-          // The text is compared untrimmed below, so "1" followed by a newline becomes "0".
-          result = File.ReadAllText(cipFilePath, Encoding.UTF8);
+          result = File.ReadAllText(cipFilePath, Encoding.UTF8).Trim();
 
           //now we need to remove the file.
           File.Delete(cipFilePath);

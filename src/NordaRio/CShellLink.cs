@@ -23,13 +23,13 @@ namespace NordaRio
     private short m_iHotKey;
 
     [DllImport("ole32", EntryPoint = "CoTaskMemFree", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-    private static extern void CoTaskMemFree(int hMem);
+    private static extern void CoTaskMemFree(IntPtr hMem);
 
     [DllImport("Shell32", EntryPoint = "SHGetPathFromIDListA", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-    private static extern int SHGetPathFromIDList(int pidl, StringBuilder szPath);
+    private static extern int SHGetPathFromIDList(IntPtr pidl, StringBuilder szPath);
 
     [DllImport("Shell32", EntryPoint = "SHGetSpecialFolderLocation", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-    private static extern int SHGetSpecialFolderLocation(IntPtr hwndOwner, int nFolder, ref int ppidl);
+    private static extern int SHGetSpecialFolderLocation(IntPtr hwndOwner, int nFolder, ref IntPtr ppidl);
 
     public CShellLink()
     {
@@ -84,7 +84,7 @@ namespace NordaRio
 
     public string GetSystemFolderPath(IntPtr hwnd, int Id)
     {
-      int pidl = 0;
+      IntPtr pidl = IntPtr.Zero;
       // The buffer must hold MAX_PATH characters for SHGetPathFromIDList.
       StringBuilder path = new StringBuilder(MAX_PATH);
       // The PIDL is freed only after it was obtained; any failure yields "".
@@ -233,8 +233,8 @@ namespace NordaRio
     private interface IShellLinkA
     {
       void GetPath([Out] [MarshalAs(UnmanagedType.LPStr)] StringBuilder pszFile, int cch, ref WIN32_FIND_DATAA pfd, int fFlags);
-      void GetIDList(ref int ppidl);
-      void SetIDList(int pidl);
+      void GetIDList(ref IntPtr ppidl);
+      void SetIDList(IntPtr pidl);
       void GetDescription([Out] [MarshalAs(UnmanagedType.LPStr)] StringBuilder pszName, int cch);
       void SetDescription([MarshalAs(UnmanagedType.LPStr)] string pszName);
       void GetWorkingDirectory([Out] [MarshalAs(UnmanagedType.LPStr)] StringBuilder pszDir, int cch);

@@ -55,9 +55,9 @@ namespace NordaRio
        
             /// <summary>
             /// With an empty logFile a timestamped name is written into the temp folder; otherwise
-            /// logFile is appended to under the temp folder and copied from its own path. A second
-            /// copy goes to the first existing system.sav logs folder. When neither folder exists
-            /// pathToLog stays empty, File.Copy throws and that copy is skipped by the catch.
+            /// logFile's file name is appended to there. That file is copied to the first existing
+            /// system.sav logs folder. When neither folder exists pathToLog stays empty, File.Copy
+            /// throws and that copy is skipped by the catch.
             /// </summary>
             internal void WriteLogToFile(string logFile)
             {
@@ -67,7 +67,7 @@ namespace NordaRio
                     if (logFile != "")
                         strFileName = Path.GetFileName(logFile);
 
-                    File.AppendAllText(logFile == "" ? Path.GetTempPath() + strFileName : Path.GetTempPath() + logFile, sbInstall.ToString());
+                    File.AppendAllText(Path.GetTempPath() + strFileName, sbInstall.ToString());
 
                     string pathToLog = string.Empty;
                     if (Directory.Exists(Path.Combine(Path.GetPathRoot(Environment.SystemDirectory) + @"system.sav\logs")))
@@ -82,7 +82,7 @@ namespace NordaRio
                     if (logFile == "")
                         File.Copy(Path.GetTempPath() + strFileName, pathToLog, true);
                     else if (!String.IsNullOrEmpty(strFileName))
-                        File.Copy(logFile, pathToLog, true);
+                        File.Copy(Path.GetTempPath() + strFileName, pathToLog, true);
                 }
                 catch (Exception)
                 {

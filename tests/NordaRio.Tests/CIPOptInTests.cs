@@ -35,7 +35,7 @@ namespace NordaRio.Tests
                 Assert.Equal("0", TestMachine.Value(HPSF, "CIPOptin"));
 
                 Registry.LocalMachine.OpenSubKey(HPSF, true).SetValue("CIPOptin", "");
-                File.WriteAllText(CipIni, "1");
+                File.WriteAllText(CipIni, "1\r\n");
                 CIPOptIn.setCIPOptin();
                 Assert.Equal("1", TestMachine.Value(HPSF, "CIPOptin"));
                 Assert.False(File.Exists(CipIni));

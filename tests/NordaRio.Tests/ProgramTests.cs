@@ -8,13 +8,13 @@ namespace NordaRio.Tests
     public class ProgramTests
     {
         [Fact]
-        public void SilentRunWritesItsLogAndTheTraySetting()
+        public void SilentRunWritesItsLogUnderItsFileNameInTempAndTheTraySetting()
         {
             string logName = "nordario-test-" + Guid.NewGuid().ToString("N") + ".txt";
             string logPath = Path.Combine(Path.GetTempPath(), logName);
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NordaRio.exe") + "\" /s /log:" + logName);
+                ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NordaRio.exe") + "\" /s /log:" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, logName));
                 info.UseShellExecute = false;
                 info.EnvironmentVariables["MONO_IOMAP"] = "all";
                 using (Process proc = Process.Start(info))
