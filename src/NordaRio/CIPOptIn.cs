@@ -46,7 +46,7 @@ namespace NordaRio
             
             Program.LogMessage("Setting the CIPOptin value to: " + CIPValue);
             // Reopened writable because the key above was opened read-only or only created.
-            Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO\HPActiveSupport\HPSF", true).SetValue("CIPOptin", (object)CIPValue);
+            Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO\HPActiveSupport\HPSF", true).SetValue("CIPOptin", CIPValue);
           }
         }
       }
@@ -157,51 +157,51 @@ namespace NordaRio
     /// </summary>
     internal static void SetCip(int state)
     {
-      RegistryKey registryKey1 = Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO\HPActiveSupport\HPSF", true);
+      RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO\HPActiveSupport\HPSF", true);
       // A missing HPSF key skips the value, yet the date logic below still runs.
-      if (registryKey1 != null)
+      if (hpsfKey != null)
       {
-        registryKey1.SetValue("CIPOptin", (object) (state > 0 ? "1" : "0"));
-        registryKey1.Close();
+        hpsfKey.SetValue("CIPOptin", state > 0 ? "1" : "0");
+        hpsfKey.Close();
       }
       RegistryKey warrantyKey = Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO\HPActiveSupport\HPSF\Warranty");
-      string str1 = (string) (warrantyKey != null ? warrantyKey.GetValue("OptinDate", (object) "") : "");
-      DateTime dateTime1;
+      string storedDate = (string) (warrantyKey != null ? warrantyKey.GetValue("OptinDate", "") : "");
+      DateTime optinDate;
       // A missing OptinDate is seeded with the sentinel date, "1/1/0001 12:00:00 AM" in en-US,
       // meaning no opt-in recorded yet.
-      if (str1 != string.Empty)
+      if (storedDate != string.Empty)
       {
         // An unparseable stored date throws here and is not caught in this method.
-        dateTime1 = Convert.ToDateTime(str1, (IFormatProvider) new CultureInfo("en-US"));
+        optinDate = Convert.ToDateTime(storedDate, new CultureInfo("en-US"));
       }
       else
       {
-         string str2 = new DateTime(1, 1, 1, new CultureInfo("en-US").Calendar).ToString((IFormatProvider) new CultureInfo("en-US"));
-        CIPOptIn.SetOptionDate(str2);
-        dateTime1 = Convert.ToDateTime((object) str2, (IFormatProvider) new CultureInfo("en-US"));
+         string sentinelDate = new DateTime(1, 1, 1, new CultureInfo("en-US").Calendar).ToString(new CultureInfo("en-US"));
+        CIPOptIn.SetOptionDate(sentinelDate);
+        optinDate = Convert.ToDateTime(sentinelDate, new CultureInfo("en-US"));
       }
-      DateTime dateTime2 = new DateTime(1, 1, 1, new CultureInfo("en-US").Calendar);
+      DateTime sentinel = new DateTime(1, 1, 1, new CultureInfo("en-US").Calendar);
       // Replaced only while the sentinel is stored, so the first opt-in date is kept on later
       // calls.
-      if (dateTime1 == dateTime2 && state == 1)
-       CIPOptIn.SetOptionDate(DateTime.Now.ToString((IFormatProvider) new CultureInfo("en-US")));
+      if (optinDate == sentinel && state == 1)
+       CIPOptIn.SetOptionDate(DateTime.Now.ToString(new CultureInfo("en-US")));
     }
 
     /// <summary>
-    /// The IXVEVO key must already exist, otherwise registryKey1 is null and this throws; the
+    /// The IXVEVO key must already exist, otherwise ixvevoKey is null and this throws; the
     /// Warranty subkey chain is created on demand.
     /// </summary>
     internal static void SetOptionDate(string date)
     {
-      RegistryKey registryKey1 = Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO", true);
-      if (registryKey1.OpenSubKey(@"HPActiveSupport\HPSF\Warranty", true) == null)
-        registryKey1.CreateSubKey(@"HPActiveSupport\HPSF\Warranty");
-      using (RegistryKey registryKey2 = registryKey1.OpenSubKey(@"HPActiveSupport\HPSF\Warranty", true))
+      RegistryKey ixvevoKey = Registry.LocalMachine.OpenSubKey(@"Software\" + InstallUtils.Str64RegPath + @"IXVEVO", true);
+      if (ixvevoKey.OpenSubKey(@"HPActiveSupport\HPSF\Warranty", true) == null)
+        ixvevoKey.CreateSubKey(@"HPActiveSupport\HPSF\Warranty");
+      using (RegistryKey warrantyKey = ixvevoKey.OpenSubKey(@"HPActiveSupport\HPSF\Warranty", true))
       {
-        registryKey2.SetValue("OptinDate", (object) date);
-        registryKey2.Close();
+        warrantyKey.SetValue("OptinDate", date);
+        warrantyKey.Close();
       }
-      registryKey1.Close();
+      ixvevoKey.Close();
     }
 
   }
