@@ -47,9 +47,9 @@ internal class HelpAndSupport
                         sbInstall.AppendLine("Removing OEM folder and reg key for " + folderName);
                         Directory.Delete(folderPath, recursive: true);
                     }
-                    catch (Exception arg)
+                    catch (Exception ex)
                     {
-                        sbInstall.AppendLine("Error removing " + folderPath + ": " + arg.Message);
+                        sbInstall.AppendLine("Error removing " + folderPath + ": " + ex.Message);
                     }
                     // Separate try so a failed folder delete still lets the key delete run; a
                     // missing namespace key fails here and is only logged.
@@ -57,9 +57,9 @@ internal class HelpAndSupport
                     {
                         keyNameSpace.DeleteSubKeyTree(folderName);
                     }
-                    catch (Exception arg2)
+                    catch (Exception ex)
                     {
-                        sbInstall.AppendLine("Error removing key: " + OEMNameSpacePath + "\\" + folderName + ": " + arg2.Message);
+                        sbInstall.AppendLine("Error removing key: " + OEMNameSpacePath + "\\" + folderName + ": " + ex.Message);
                     }
                 }
                 else
@@ -85,9 +85,9 @@ internal class HelpAndSupport
             {
                 Registry.LocalMachine.DeleteSubKeyTree(homeKeyPath);
             }
-            catch (Exception arg3)
+            catch (Exception ex)
             {
-                sbInstall.AppendLine("Error removing key: " + homeKeyPath + ": " + arg3.Message);
+                sbInstall.AppendLine("Error removing key: " + homeKeyPath + ": " + ex.Message);
             }
         }
         if (!hasEscPage)
@@ -97,9 +97,9 @@ internal class HelpAndSupport
             {
                 Registry.LocalMachine.DeleteSubKeyTree(escalationKeyPath);
             }
-            catch (Exception arg4)
+            catch (Exception ex)
             {
-                sbInstall.AppendLine("Error removing key: " + escalationKeyPath + ": " + arg4.Message);
+                sbInstall.AppendLine("Error removing key: " + escalationKeyPath + ": " + ex.Message);
             }
         }
     }
@@ -126,9 +126,9 @@ internal class HelpAndSupport
                 sbInstall.AppendLine("Esc page key is already set to " + currectRedirectUrl);
             }
         }
-        catch (Exception arg)
+        catch (Exception ex)
         {
-            sbInstall.AppendLine("An Error occured setting escalation page reg keys in SetNewEscPageKeys: " + arg.Message);
+            sbInstall.AppendLine("An Error occured setting escalation page reg keys in SetNewEscPageKeys: " + ex.Message);
         }
     }
 
@@ -152,9 +152,9 @@ internal class HelpAndSupport
             keyHSC.SetValue("SupportAppURL", @"hpsupportassistant://GetAssist?LaunchPoint=51", RegistryValueKind.String);
             keyHSC.SetValue("SupportURL", "http://support.vendor.example");
         }
-        catch (Exception arg)
+        catch (Exception ex)
         {
-            sbInstall.AppendLine("An Error occured setting HelpCustomized in SetHelpCustomzedKeyForWin8: " + arg.Message);
+            sbInstall.AppendLine("An Error occured setting HelpCustomized in SetHelpCustomzedKeyForWin8: " + ex.Message);
         }
     }
 }
