@@ -32,30 +32,30 @@ namespace NordaRio
         /// installed Version value already exists there, so it follows the location of the existing
         /// install.
         /// </summary>
-        string Set64BitPath()
+        string Get64BitPath()
         {
             try
             {
-                string m_str64RegPath = "";
+                string str64RegPath = "";
                 if (Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\IXVEVO\HPActiveSupport") != null)
                 {
                     if (Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\IXVEVO\HPActiveSupport").GetValue("Version", null) != null)
-                        m_str64RegPath = @"Wow6432Node\";
+                        str64RegPath = @"Wow6432Node\";
                 }
-                return m_str64RegPath;
+                return str64RegPath;
             }
             catch { return ""; }
         }
 
         internal void SetNotifyTrayFlag()
         {
-            // Set64BitPath is evaluated on each call; it stays consistent here because nothing
+            // Get64BitPath is evaluated on each call; it stays consistent here because nothing
             // between the calls writes a Version value.
-            if (Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF") == null)
+            if (Registry.LocalMachine.OpenSubKey(@"Software\" + Get64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF") == null)
             {
-                Registry.LocalMachine.CreateSubKey(@"Software\" + Set64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF");
+                Registry.LocalMachine.CreateSubKey(@"Software\" + Get64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF");
             }
-            Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF", true).SetValue("NotifyTray", "0");
+            Registry.LocalMachine.OpenSubKey(@"Software\" + Get64BitPath() + "IXVEVO\\HPActiveSupport\\HPSF", true).SetValue("NotifyTray", "0");
             Program.LogMessage("Set Notify Tray Flag to 0");
         }
         #endregion
@@ -122,7 +122,7 @@ namespace NordaRio
         internal void SetUpdatesInstallOptin()
         {
             // Throws when the HPHC key does not exist, since the key is not created here.
-            Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "IXVEVO\\HPActiveSupport\\HPHC", true).SetValue("Install", "1");
+            Registry.LocalMachine.OpenSubKey(@"Software\" + Get64BitPath() + "IXVEVO\\HPActiveSupport\\HPHC", true).SetValue("Install", "1");
             Program.LogMessage("Set Updates Install Optin to 1");
             
         }
