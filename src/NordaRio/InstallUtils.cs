@@ -291,7 +291,7 @@ namespace NordaRio
                 if (!_isHPMachine.HasValue)
                 {
                     //NOTE: the key is there and is exists
-                    using (RegistryKey hpKey = Registry.LocalMachine.OpenSubKey(@"Software\" + Str64RegPath + "IXVEVO" + "\\" + "DORDALIOTest"))
+                    using (RegistryKey hpKey = Registry.LocalMachine.OpenSubKey(@"Software\" + Str64RegPath + "IXVEVO\\DORDALIOTest"))
                     {
                         if (hpKey != null)
                         {

@@ -162,7 +162,7 @@ namespace NordaRio
                     oem.SetValue("HelpCustomized", 0, RegistryValueKind.DWord);
                     oem.SetValue("Model", GetPCModelName());
                     oem.SetValue("Manufacturer", InstallUtils.GetManufacturer());
-                    oem.SetValue("Logo", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\Images\\" + "hp_logo_100x100.bmp");
+                    oem.SetValue("Logo", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\Images\\hp_logo_100x100.bmp");
 
                     Program.LogMessage("Set HelpCustomized in SetHelpCustomzedKeyForWin8");
                 }
@@ -192,7 +192,7 @@ namespace NordaRio
         {
             try
             {
-                System.Management.ManagementScope ms = new System.Management.ManagementScope(@"\\" + "localhost" + @"\root\" + nSpace);
+                System.Management.ManagementScope ms = new System.Management.ManagementScope(@"\\localhost\root\" + nSpace);
                 System.Management.ObjectQuery obq = new ObjectQuery(query);
                 System.Management.ManagementObjectSearcher mobs = new System.Management.ManagementObjectSearcher(ms, obq);
                 return mobs.Get();
@@ -215,7 +215,7 @@ namespace NordaRio
                 {
                     if (!Directory.Exists(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\Images"))
                         Directory.CreateDirectory(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\IXVEVO\\Images");
-                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NordaRio" + "." + "hp_logo_100x100.bmp"))
+                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NordaRio.hp_logo_100x100.bmp"))
                     {
                         byte[] image = new byte[stream.Length];
                         // A single Read call is trusted to fill the buffer; the resource stream
@@ -272,7 +272,7 @@ namespace NordaRio
                 processInfo.FileName = Path.GetPathRoot(Environment.SystemDirectory) + "Windows\\system32\\SCHTASKS.exe";
                 // /F forces deletion without a prompt; a missing task only shows as a non-zero
                 // exit code in the log.
-                processInfo.Arguments = "/Delete /TN \"\\Velvito-Calmelix\\IXVEVO Support Assistant\\" + strTaskName + "\"" + " /F";
+                processInfo.Arguments = "/Delete /TN \"\\Velvito-Calmelix\\IXVEVO Support Assistant\\" + strTaskName + "\" /F";
                 processInfo.CreateNoWindow = true;
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 Process process = new Process();
