@@ -118,19 +118,18 @@ namespace NordaRio
         }
 
         IPersistFile persistFile = (IPersistFile)link;
-        IShellLinkA shellLink = link;
-        shellLink.SetPath(sExeFile);
+        link.SetPath(sExeFile);
         if (sIconExe == "")
         {
           sIconExe = sExeFile;
         }
         sIconExe = InstallUtils.getMainAppPath() + "IXVEVO Support Assistant.ico";
-        shellLink.SetIconLocation(sIconExe, IconIdx);
-        shellLink.SetShowCmd((int)eShow);
-        shellLink.SetHotkey(iHotKey);
-        shellLink.SetWorkingDirectory(sWorkDir);
-        shellLink.SetArguments(sExeArgs);
-        shellLink.SetDescription(sLinkDesc);
+        link.SetIconLocation(sIconExe, IconIdx);
+        link.SetShowCmd((int)eShow);
+        link.SetHotkey(iHotKey);
+        link.SetWorkingDirectory(sWorkDir);
+        link.SetArguments(sExeArgs);
+        link.SetDescription(sLinkDesc);
         link.Resolve(IntPtr.Zero, 4);
         // The link is written only after every property is set; a failure before this leaves no
         // file.
@@ -156,34 +155,27 @@ namespace NordaRio
         if (File.Exists(sLinkFile))
         {
           ((IPersistFile)link).Load(sLinkFile, 0);
-          IShellLinkA shellLink = link;
 
           WIN32_FIND_DATAA findData = default(WIN32_FIND_DATAA);
           m_sExeName = new StringBuilder(MAX_PATH);
           // Each cch argument equals the buffer capacity given to the matching StringBuilder.
-          shellLink.GetPath(m_sExeName, MAX_PATH, ref findData, 2);
+          link.GetPath(m_sExeName, MAX_PATH, ref findData, 2);
 
           m_sWorkDir = new StringBuilder(MAX_PATH);
-          shellLink.GetWorkingDirectory(m_sWorkDir, MAX_PATH);
+          link.GetWorkingDirectory(m_sWorkDir, MAX_PATH);
 
           m_sExeArgs = new StringBuilder(MAX_PATH);
-          shellLink.GetArguments(m_sExeArgs, MAX_PATH);
+          link.GetArguments(m_sExeArgs, MAX_PATH);
 
           m_sDesc = new StringBuilder(MAX_PATH);
-          shellLink.GetDescription(m_sDesc, MAX_PATH);
+          link.GetDescription(m_sDesc, MAX_PATH);
 
-          short hotKey = 0;
-          shellLink.GetHotkey(ref hotKey);
-          m_iHotKey = hotKey;
+          link.GetHotkey(ref m_iHotKey);
 
           m_sIconFile = new StringBuilder(MAX_PATH);
-          int iconIndex = 0;
-          shellLink.GetIconLocation(m_sIconFile, MAX_PATH, ref iconIndex);
-          m_lIconIdx = iconIndex;
+          link.GetIconLocation(m_sIconFile, MAX_PATH, ref m_lIconIdx);
 
-          int showCmd = 0;
-          shellLink.GetShowCmd(ref showCmd);
-          m_lShowCmd = showCmd;
+          link.GetShowCmd(ref m_lShowCmd);
 
           return true;
         }
@@ -285,7 +277,7 @@ namespace NordaRio
       public int nFileSizeLow;
       public int dwReserved0;
       public int dwReserved1;
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
       public string cFileName;
       [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
       public string cAlternate;
