@@ -141,18 +141,16 @@ namespace NordaRio
                     if (_document.ChildNodes.Count < 1)
                     {
                         StreamReader sReader = null;
-#pragma warning disable 0168
                         using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NordaRio.Installer_Localize.xml"))
                         {
                             sReader = new StreamReader(stream);
                             _document.LoadXml(sReader.ReadToEnd());
                         }
-#pragma warning restore 0168
                     }
                 }
                 // The XPath is "<language>/<key>", so keys must be valid XML element names and
                 // must exist for every language code AslLanguage can return.
-                return _document.DocumentElement.SelectSingleNode(AslLanguage + "/" + (strKey)).InnerText;
+                return _document.DocumentElement.SelectSingleNode(AslLanguage + "/" + strKey).InnerText;
             }
             catch
             {
@@ -174,10 +172,10 @@ namespace NordaRio
                 {
                     if (string.IsNullOrEmpty(_aslLanguage))
                     {
-                        string _Lang = CultureInfo.CurrentUICulture.Name.ToLowerInvariant();
-                        if (!_Lang.Equals(""))
+                        string lang = CultureInfo.CurrentUICulture.Name.ToLowerInvariant();
+                        if (!lang.Equals(""))
                         {
-                            switch (_Lang.Substring(0, 2))
+                            switch (lang.Substring(0, 2))
                             {
                                 case "ar": _aslLanguage = "ar-SA"; break;
                                 case "bg": _aslLanguage = "bg-BG"; break;
@@ -186,7 +184,7 @@ namespace NordaRio
                                 case "gl": _aslLanguage = "es-ES"; break;
                                 case "eu": _aslLanguage = "es-ES"; break;
                                 case "pt":
-                                    if (_Lang == "pt-br")
+                                    if (lang == "pt-br")
                                     {
                                         _aslLanguage = "pt-BR";
                                     }
@@ -222,11 +220,11 @@ namespace NordaRio
                                 case "sl": _aslLanguage = "sl-SI"; break;
                                 case "sr": _aslLanguage = "sr-BA"; break;
                                 case "zh":
-                                    if (_Lang == "zh-hk")
+                                    if (lang == "zh-hk")
                                     {
                                         _aslLanguage = "zh-HK";
                                     }
-                                    else if (_Lang == "zh-tw")
+                                    else if (lang == "zh-tw")
                                     {
                                         _aslLanguage = "zh-TW";
                                     }
