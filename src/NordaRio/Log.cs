@@ -79,10 +79,7 @@ namespace NordaRio
                     {
                         pathToLog = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), @"Recovery\OEM\LOGS\SYSTEM.SAV\logs\" + strFileName);
                     }
-                    if (logFile == "")
-                        File.Copy(Path.GetTempPath() + strFileName, pathToLog, true);
-                    else if (!String.IsNullOrEmpty(strFileName))
-                        File.Copy(Path.GetTempPath() + strFileName, pathToLog, true);
+                    File.Copy(Path.GetTempPath() + strFileName, pathToLog, true);
                 }
                 catch (Exception)
                 {
